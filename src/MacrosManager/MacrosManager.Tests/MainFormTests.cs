@@ -113,16 +113,18 @@ namespace MacrosManager.Tests
 		}
 
 		[Fact]
-		public void DoubleClickRunsTheSelectedMacroAndCloses()
+		public void DoubleClickRunsTheSelectedMacroAndClosesButNotOnAFolder()
 		{
-			File.WriteAllText(xmlPath,"<Root><Macro Name='M' MacroStrongName='Macros.M' ImageIndex='0'/></Root>");
+			File.WriteAllText(xmlPath,"<Root><Folder Name='F'/><Macro Name='M' MacroStrongName='Macros.M' ImageIndex='0'/></Root>");
 			TreeView tree=Exec();
 			MethodInfo doubleClick=typeof(Control).GetMethod("OnDoubleClick",BindingFlags.NonPublic|BindingFlags.Instance);
 			tree.SelectedNode=null;
 			doubleClick.Invoke(tree,new object[] { EventArgs.Empty });
+			tree.SelectedNode=tree.Nodes[0];
+			doubleClick.Invoke(tree,new object[] { EventArgs.Empty });
 			Assert.Equal("",output.ToString());
 			Assert.True(MainForm.IsAlive);
-			tree.SelectedNode=tree.Nodes[0];
+			tree.SelectedNode=tree.Nodes[1];
 			doubleClick.Invoke(tree,new object[] { EventArgs.Empty });
 			Assert.Equal("ExecuteCommand(Macros.M, \"\")"+Environment.NewLine,output.ToString());
 			Assert.False(MainForm.IsAlive);

@@ -289,7 +289,7 @@ namespace MacrosManager
 
 		private void treeView1_DoubleClick(object sender, System.EventArgs e)
 		{
-			if (tvMacros.SelectedNode==null)
+			if (tvMacros.SelectedNode==null || tvMacros.SelectedNode.Tag==null)
 				return;
 			string strStroingName=(string)tvMacros.SelectedNode.Tag;
 			try
