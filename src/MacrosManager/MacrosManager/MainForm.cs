@@ -291,10 +291,10 @@ namespace MacrosManager
 		{
 			if (tvMacros.SelectedNode==null || tvMacros.SelectedNode.Tag==null)
 				return;
-			string strStroingName=(string)tvMacros.SelectedNode.Tag;
+			string strMacroStrongName=(string)tvMacros.SelectedNode.Tag;
 			try
 			{
-				app.ExecuteCommand(strStroingName,"");
+				app.ExecuteCommand(strMacroStrongName,"");
 
 			}
 			catch(Exception er)
