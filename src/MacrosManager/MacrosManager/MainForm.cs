@@ -79,7 +79,7 @@ namespace MacrosManager
 			this.tvMacros.SelectedImageIndex = 1;
 			this.tvMacros.Size = new System.Drawing.Size(552, 454);
 			this.tvMacros.TabIndex = 0;
-			this.tvMacros.DoubleClick += new System.EventHandler(this.treeView1_DoubleClick);
+			this.tvMacros.DoubleClick += new System.EventHandler(this.tvMacros_DoubleClick);
 			// 
 			// imageList1
 			// 
@@ -287,7 +287,7 @@ namespace MacrosManager
 			}
 		}
 
-		private void treeView1_DoubleClick(object sender, System.EventArgs e)
+		private void tvMacros_DoubleClick(object sender, System.EventArgs e)
 		{
 			if (tvMacros.SelectedNode==null || tvMacros.SelectedNode.Tag==null)
 				return;
